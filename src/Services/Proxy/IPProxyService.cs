@@ -61,9 +61,10 @@ public class QgIpProxyService : IIPProxyService
 
                 string proxyKey = _configuration.GetValue<string>("QgIpApiProxy:Authkey", "");
                 string proxyPwd = _configuration.GetValue<string>("QgIpApiProxy:Authpwd", "");
+                string apiUrl = _configuration.GetValue<string>("QgIpApiProxy:ApiUrl", "https://share.proxy.qg.net");
 
-                string url = $"https://share.proxy.qg.net/pool?key={proxyKey}&num={getCount}&area=&isp=0&format=json&distinct=true";
-                string logUrl = $"https://share.proxy.qg.net/pool?key=***&num={getCount}&area=&isp=0&format=json&distinct=true";
+                string url = $"{apiUrl}/pool?key={proxyKey}&num={getCount}&area=&isp=0&format=json&distinct=true";
+                string logUrl = $"{apiUrl}/pool?key=***&num={getCount}&area=&isp=0&format=json&distinct=true";
 
                 var client = new HttpClient();
                 var response = await client.GetAsync(url);

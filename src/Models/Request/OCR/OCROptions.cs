@@ -1,0 +1,6 @@
+namespace RALVAVEX.ExternalApi.Models.Request.OCR;
+
+/// <summary>OCR服务配置</summary>
+public class OCROptions
+{
+}
