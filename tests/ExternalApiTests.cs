@@ -15,9 +15,11 @@ public sealed class QgProxyApiFixture : IDisposable
 
     public string Url { get; }
 
-    public QgProxyApiFixture()
+    public QgProxyApiFixture() : this("") { }
+
+    internal QgProxyApiFixture(string args)
     {
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"QgProxyApi.dll --urls http://127.0.0.1:0 --Key {ExternalApiTests.Key}")
+        _process = Process.Start(new ProcessStartInfo("dotnet", $"QgProxyApi.dll --urls http://127.0.0.1:0 --Key {ExternalApiTests.Key} {args}")
         {
             WorkingDirectory = AppContext.BaseDirectory,
             RedirectStandardOutput = true
@@ -42,13 +44,13 @@ public class ExternalApiTests : IClassFixture<QgProxyApiFixture>
         _api = api;
     }
 
-    private ServiceProvider Provider(string key, string path = "")
+    private ServiceProvider Provider(string key, string path = "", string? url = null)
     {
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["QgIpApiProxy:Authkey"] = key,
             ["QgIpApiProxy:Authpwd"] = "pwd",
-            ["QgIpApiProxy:ApiUrl"] = _api.Url + path
+            ["QgIpApiProxy:ApiUrl"] = (url ?? _api.Url) + path
         }).Build();
         return new ServiceCollection()
             .AddSingleton<IConfiguration>(configuration)
@@ -88,6 +90,15 @@ public class ExternalApiTests : IClassFixture<QgProxyApiFixture>
         Assert.Equal(first.Data.Server, second.Data.Server);
 
         Assert.False((await service.GetProxyIPAsync(true)).Data!.IsCache);
+    }
+
+    [Fact]
+    public async Task GetsAProxyThatExpiresWithinTenMinutes()
+    {
+        using var api = new QgProxyApiFixture("--Minutes 5");
+        var result = await ProxyService(Provider(Key, url: api.Url)).GetProxyIPAsync();
+        Assert.True(result.Success);
+        Assert.False(result.Data!.IsCache);
     }
 
     [Theory]

@@ -107,7 +107,8 @@ public class QgIpProxyService : IIPProxyService
             if (proxyList.Count > 0)
             {
                 var timeSlide = proxyList.OrderByDescending(r => r.ExpireTime).First().ExpireTime - DateTime.Now.AddMinutes(10);
-                await _cacheManager.SetAsync(cacheKey, proxyList, timeSlide);
+                if (timeSlide > TimeSpan.Zero)
+                    await _cacheManager.SetAsync(cacheKey, proxyList, timeSlide);
 
                 result.Data = proxyList.OrderByDescending(r => r.ExpireTime).First();
                 result.Data.IsCache = isCache;
