@@ -106,9 +106,9 @@ public class QgIpProxyService : IIPProxyService
 
             if (proxyList.Count > 0)
             {
-                var timeSlide = proxyList.OrderByDescending(r => r.ExpireTime).First().ExpireTime - DateTime.Now.AddMinutes(10);
-                if (timeSlide > TimeSpan.Zero)
-                    await _cacheManager.SetAsync(cacheKey, proxyList, timeSlide);
+                var cacheTime = proxyList.OrderByDescending(r => r.ExpireTime).First().ExpireTime - DateTime.Now.AddMinutes(10);
+                if (cacheTime > TimeSpan.Zero)
+                    await _cacheManager.SetAsync(cacheKey, proxyList, cacheTime);
 
                 result.Data = proxyList.OrderByDescending(r => r.ExpireTime).First();
                 result.Data.IsCache = isCache;
